@@ -8,7 +8,7 @@ using Dravonix.Sdk.Core.Transport;
 
 namespace Dravonix.Sdk.Core;
 
-/// <summary>The JSON options shared by every body: web defaults (camelCase), enums as numbers.</summary>
+/// <summary>Web defaults: camelCase names, enums as numbers.</summary>
 public static class DravonixSdkJson
 {
     public static JsonSerializerOptions Options { get; } = new(JsonSerializerDefaults.Web);

@@ -16,13 +16,11 @@ public sealed class DravonixSdkRequest
 {
     public required string Method { get; init; }
 
-    /// <summary>Relative to the configured base address.</summary>
     public required string Path { get; init; }
 
     public object? Body { get; init; }
 }
 
-/// <summary>Sends each request as JSON over HTTP to DravonixSdkOptions.BaseAddress.</summary>
 public sealed class DravonixHttpTransport : IDravonixTransport
 {
     private readonly HttpClient _http;
