@@ -87,8 +87,9 @@ static double Aggregate(IEnumerable<Item> records, Measure measure)
     }
 
     var values = records
-        .Where(r => measure.Field is not null && r.TryGetValue(measure.Field, out var v) && v.ValueKind == JsonValueKind.Number)
-        .Select(r => r[measure.Field!].GetDouble())
+        .Select(r => measure.Field is not null && r.TryGetValue(measure.Field, out var v) && v.ValueKind == JsonValueKind.Number
+            ? v.GetDouble() : (double?)null)
+        .OfType<double>()
         .ToList();
     // No values gives 0: NaN can't be written as JSON.
     return values.Count == 0 ? 0 : measure.Aggregate switch
