@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Dravonix.Sdk.Analytics.Models;
@@ -60,7 +61,7 @@ public sealed class DravonixDatasetsClient : IDravonixDatasetsClient
 public sealed class DravonixAnalyticsQueriesClient : IDravonixAnalyticsQueriesClient
 {
     private readonly IDravonixTransport _transport;
-    private readonly global::System.Text.Json.JsonSerializerOptions _json = DravonixSdkJson.Options;
+    private readonly JsonSerializerOptions _json = DravonixSdkJson.Options;
 
     public DravonixAnalyticsQueriesClient(IDravonixTransport transport)
     {
@@ -94,7 +95,7 @@ public sealed class DravonixAnalyticsQueriesClient : IDravonixAnalyticsQueriesCl
         var report = await QueryAsync(query, cancellationToken).ConfigureAwait(false);
         // The report is serialized again with the SDK's shared options (_json), not returned as
         // the raw response text.
-        return global::System.Text.Json.JsonSerializer.Serialize(report, _json);
+        return JsonSerializer.Serialize(report, _json);
     }
 
     private static void Validate(AnalyticsQuery query)
@@ -107,7 +108,7 @@ public sealed class DravonixAnalyticsQueriesClient : IDravonixAnalyticsQueriesCl
         // From and To is allowed.
         if (query.From is { } from && query.To is { } to && from > to)
         {
-            // This is thrown as an DravonixSdkException with a code, unlike the argument checks
+            // This is thrown as a DravonixSdkException with a code, unlike the argument checks
             // above.
             throw new DravonixSdkException(
                 "INVALID_REQUEST",
